@@ -1,0 +1,6 @@
+namespace TavernLens;
+
+/// <summary>
+/// One turn's tier in a replay.
+/// </summary>
+public class TierVisit { public int Turn; public int Tier; }
