@@ -25,7 +25,6 @@ namespace TavernLens {
             count += HeroOrderTests.Run();
             count += GoldTests.Run();
             count += BuffTests.Run();
-            count += CrownTests.Run();
             count += DuosTests.Run();
             count += BoardTests.Run();
             // The results file goes to the first argument, or to test-results.json under

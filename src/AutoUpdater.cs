@@ -1,0 +1,7 @@
+namespace TavernLens
+{
+    public static class AutoUpdater
+    {
+        public static void Check(Main main) { }
+    }
+}

@@ -1,0 +1,67 @@
+// Stand-in for Windows' user32 (window styles, layered windows, topmost placement, hotkeys, the
+// foreground window). Mono maps user32.dll to no-op stubs, so off Windows the build compiles this
+// file in place of Native's P/Invoke declarations. It answers over Windows Forms' own windows
+// (Control.FromHandle): extended styles and layered attributes are kept per handle, SetWindowPos
+// moves, sizes and shows the form, the client rectangle comes from the control.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace TavernLens
+{
+    public static partial class Native
+    {
+        const int GwlExStyle = -20, WsExLayered = 0x80000;
+        const uint SwpNoSize = 0x1, SwpNoMove = 0x2, SwpShowWindow = 0x40, SwpHideWindow = 0x80;
+        static readonly Dictionary<IntPtr, int> styles = new Dictionary<IntPtr, int>();
+        static readonly Dictionary<IntPtr, Tuple<uint, byte, uint>> layered = new Dictionary<IntPtr, Tuple<uint, byte, uint>>();
+        static readonly HashSet<int> hotkeys = new HashSet<int>();
+
+        public static bool SetProcessDPIAware() { return true; }
+        public static bool RegisterHotKey(IntPtr h, int id, uint modifiers, uint key) { lock (hotkeys) return hotkeys.Add(id); }
+        public static bool UnregisterHotKey(IntPtr h, int id) { lock (hotkeys) return hotkeys.Remove(id); }
+        public static IntPtr GetForegroundWindow() { var f = Form.ActiveForm; return f == null || f.IsDisposed ? IntPtr.Zero : f.Handle; }
+        public static bool IsIconic(IntPtr h) { var f = Control.FromHandle(h) as Form; return f != null && f.WindowState == FormWindowState.Minimized; }
+        public static int GetWindowLong(IntPtr h, int index) { int v; lock (styles) return index == GwlExStyle && styles.TryGetValue(h, out v) ? v : 0; }
+        public static int SetWindowLong(IntPtr h, int index, int value)
+        {
+            lock (styles) { int old = GetWindowLong(h, index); if (index == GwlExStyle) styles[h] = value; return old; }
+        }
+        public static bool SetLayeredWindowAttributes(IntPtr h, uint key, byte alpha, uint flags)
+        {
+            if ((GetWindowLong(h, GwlExStyle) & WsExLayered) == 0) return false;
+            lock (layered) layered[h] = Tuple.Create(key, alpha, flags);
+            return true;
+        }
+        public static bool GetLayeredWindowAttributes(IntPtr h, out uint key, out byte alpha, out uint flags)
+        {
+            Tuple<uint, byte, uint> a; key = 0; alpha = 0; flags = 0;
+            lock (layered) if ((GetWindowLong(h, GwlExStyle) & WsExLayered) == 0 || !layered.TryGetValue(h, out a)) return false;
+            key = a.Item1; alpha = a.Item2; flags = a.Item3; return true;
+        }
+        public static bool SetWindowPos(IntPtr h, IntPtr after, int x, int y, int w, int ht, uint flags)
+        {
+            var f = Control.FromHandle(h) as Form;
+            if (f == null) return false;
+            if (after == new IntPtr(-1)) f.TopMost = true;
+            if ((flags & SwpNoMove) == 0) f.Location = new Point(x, y);
+            if ((flags & SwpNoSize) == 0) f.Size = new Size(w, ht);
+            if ((flags & SwpShowWindow) != 0 && !f.Visible) f.Show();
+            if ((flags & SwpHideWindow) != 0) f.Hide();
+            return true;
+        }
+        static bool GetClientRect(IntPtr h, out RECT r)
+        {
+            var c = Control.FromHandle(h); r = new RECT();
+            if (c == null) return false;
+            r.Right = c.ClientSize.Width; r.Bottom = c.ClientSize.Height; return true;
+        }
+        static bool ClientToScreen(IntPtr h, ref POINT p)
+        {
+            var c = Control.FromHandle(h);
+            if (c == null) return false;
+            var s = c.PointToScreen(new Point(p.X, p.Y)); p.X = s.X; p.Y = s.Y; return true;
+        }
+    }
+}
