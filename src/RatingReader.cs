@@ -49,7 +49,7 @@ namespace TavernLens
                     finally { Selecting = false; }
                     var ocr = await Task.Run(() => { try { return Recognize(file); } finally { File.Delete(file); } });
                     value = Locate(ocr.blocks) ?? Parse(ocr.lines);
-                    // With no mode on screen (or both), the mode memory gave, else the one shown.
+                    // With no mode on screen (or both), the mode memory gave, else the dashboard's mode.
                     mode = DetectMode(ocr.lines) ?? mode ?? (main.Catalog.Duos ? "Duos" : "Solo");
                 }
                 if (value != null && !disposed && Confirm(mode, value.Value)) Apply(mode, value.Value);
