@@ -32,9 +32,9 @@ namespace TavernLens
                         var m = Manifest(Store.Json().Deserialize<GitHubRelease>(w.DownloadString(Store.Source(Url))));
                         if (m == null || !Newer(m.version, Assembly.GetExecutingAssembly().GetName().Version.ToString(3))) return;
                         main.SetUpdateStatus("UPDATE " + m.version + " FOUND · downloading and verifying…");
-                        if (m.sha256 == null) { main.SetUpdateStatus("UPDATE " + m.version + " REFUSED · the release publishes no SHA-256 digest"); return; }
+                        if (m.sha256 == null) { main.SetUpdateStatus("UPDATE " + m.version + " REFUSED · no SHA-256 digest published"); return; }
                         var zip = w.DownloadData(Store.Source(m.url));
-                        if (!Verified(zip, m.sha256)) { main.SetUpdateStatus("UPDATE " + m.version + " REFUSED · the download does not match its SHA-256 digest"); return; }
+                        if (!Verified(zip, m.sha256)) { main.SetUpdateStatus("UPDATE " + m.version + " REFUSED · download does not match its digest"); return; }
                         var folder = Path.Combine(Store.Data, "update");
                         Directory.CreateDirectory(folder);
                         var file = Path.Combine(folder, "TavernLens-" + m.version + ".zip");
