@@ -28,7 +28,7 @@ namespace TavernLens {
         readonly ComboBox tribe=new DarkCombo(), kind=new DarkCombo();
         readonly List<MatchRecord> history; readonly Tail tail=new Tail(); string logPath="", error="", selectedComp="";
         readonly System.Windows.Forms.Timer timer=new System.Windows.Forms.Timer();
-        NotifyIcon tray; DateTime lastDiscover=DateTime.MinValue, lastUpdate=DateTime.MinValue, logCreated=DateTime.MinValue; bool updating,closing,importing; int renders; string liveSignature="";
+        NotifyIcon tray; DateTime lastDiscover=DateTime.MinValue, lastUpdate=DateTime.MinValue, logCreated=DateTime.MinValue; bool updating,closing,importing; int renders; string liveSignature="", updateStatus="";
         public Main(){Settings=Store.Read("settings.json",new Settings());Catalog=new Catalog();State=new MatchState();Combat=new CombatRunner();Scenes=new SceneState();Session=Store.Read<SessionData>("session.json",new SessionData());
             Icon = BrandAssets.AppIcon;
             Text="TavernLens · Battlegrounds companion"; Size=new Size(1320,860); MinimumSize=new Size(1180,740); StartPosition=FormStartPosition.CenterScreen; BackColor=Theme.Bg; ForeColor=Theme.Ink; Font=Theme.Font(10,false);
@@ -108,7 +108,7 @@ namespace TavernLens {
         /// <summary>
         /// Calls from other threads are marshalled onto the UI thread; a disposed form is ignored.
         /// </summary>
-        public void SetUpdateStatus(string value) { if(IsDisposed)return;if(InvokeRequired){BeginInvoke(new Action<string>(SetUpdateStatus),value);return;}connection.Text=value; }
+        public void SetUpdateStatus(string value) { if(IsDisposed)return;if(InvokeRequired){BeginInvoke(new Action<string>(SetUpdateStatus),value);return;}connection.Text=updateStatus=value; }
         public void ExitForUpdate() { if(IsDisposed)return;if(InvokeRequired){BeginInvoke(new Action(ExitForUpdate));return;}closing=true;Close(); }
         /// <summary>
         /// Card art is requested for every fight, including during catch-up, but the simulation is
@@ -216,7 +216,7 @@ namespace TavernLens {
             if(!updating)connection.Text=win==IntPtr.Zero?"WAITING FOR HEARTHSTONE":string.IsNullOrEmpty(logPath)?(TrackingSetup.Enabled()?"LOGGING ENABLED · enter a match; restart Hearthstone if just enabled":"SETUP NEEDED · enable tracking in Setup and sources"):reader!=null && !reader.CaughtUp?"RECOVERING CURRENT MATCH…":!State.Battlegrounds?"CONNECTED · ready for your next match":"CONNECTED · "+(Catalog.Duos?"Duos · ":"Solo · ")+State.Phase;
             // A truncated log overrides the connection text on every tick, even while a refresh is
             // running.
-            fresh.Text=Catalog.Freshness+(string.IsNullOrEmpty(error)?"":"\n"+error);if(State.LogTruncated){connection.Text="TRACKING PAUSED · Hearthstone log reached its size limit. Restart Hearthstone after fixing client.config.";}
+            fresh.Text=Catalog.Freshness+(string.IsNullOrEmpty(error)?"":"\n"+error)+(updateStatus==""?"":"\n"+updateStatus);if(State.LogTruncated){connection.Text="TRACKING PAUSED · Hearthstone log reached its size limit. Restart Hearthstone after fixing client.config.";}
             // A combat simulation starts only once the log is caught up, after start-of-combat or
             // when a Duos partner board is known, and only when this fight's key differs from the
             // last result's key, so each fight is simulated at most once.
