@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace TavernLens
@@ -18,17 +19,74 @@ namespace TavernLens
         public PatchNote Patch = new PatchNote();
         public RefreshStatus Status = new RefreshStatus();
         public bool Duos;
+        Dictionary<string, Card> byId = new Dictionary<string, Card>();
+        Dictionary<int, Card> byDbf = new Dictionary<int, Card>();
+
+        public Catalog()
+        {
+            Cards = Store.Read("cards.json", new CardData());
+            SoloMeta = Store.Read("meta-solo.json", new Meta());
+            DuosMeta = Store.Read("meta-duos.json", new Meta());
+            Patch = Store.Read("patch.json", new PatchNote());
+            Status = Store.Read("status.json", new RefreshStatus());
+            StatisticsCredit.Apply(SoloMeta);
+            StatisticsCredit.Apply(DuosMeta);
+            foreach (var c in Cards.cards) { byId[c.id] = c; byDbf[c.dbfId] = c; }
+        }
+
         public Meta Meta { get { return Duos ? DuosMeta : SoloMeta; } }
         public Meta BuildMeta { get { return SoloMeta; } }
-        public string Freshness { get { return ""; } }
-        public bool MetaFresh { get { return false; } }
-        public bool MetaRecent { get { return false; } }
-        public bool Available(Card card) { return card != null; }
-        public Card Get(string id) { return Cards.cards.FirstOrDefault(c => c.id == id); }
+        public string Freshness
+        {
+            get
+            {
+                if (Cards.cards.Count == 0) return "No card data cached yet · refresh web data";
+                return "Card build " + Cards.build + " · " + (Duos ? "Duos" : "Solo") + " rankings " + (Meta.heroes.Count == 0 ? "unavailable"
+                    : Age(Meta.updatedAt) + (MetaFresh ? "" : Meta.build != Cards.build ? " · previous patch (build " + Meta.build + ")" : " · out of date"));
+            }
+        }
+        /// <summary>Rankings for the current card build, updated within the last day.</summary>
+        public bool MetaFresh { get { return Meta.build == Cards.build && MetaRecent; } }
+        public bool MetaRecent { get { DateTime t; return Updated(Meta.updatedAt, out t) && DateTime.UtcNow - t < TimeSpan.FromHours(24); } }
+
+        /// <summary>
+        /// Cards of a tribe outside the current ten-type roster (Naga) are never offered; Duos-only
+        /// cards only in Duos. "ALL" and neutral cards count as in the roster.
+        /// </summary>
+        public bool Available(Card card)
+        {
+            if (card == null || card.duosOnly && !Duos) return false;
+            return card.tribe.Split('/').Select(t => t.Trim()).All(t => t == "" || t == "ALL" || LobbyTribes.Names.Any(n => t.StartsWith(n.ToUpperInvariant())));
+        }
+        public Card Get(string id) { Card c; return id != null && byId.TryGetValue(id, out c) ? c : null; }
         public string Name(string id) { var c = Get(id); return c == null ? id ?? "" : c.name; }
-        public string BaseId(string id) { return id; }
-        public Card Golden(string id) { return null; }
-        public string DescribeMeta(Meta meta) { return ""; }
-        public void Adopt(Catalog other) { }
+        public string BaseId(string id) { var c = Get(id); Card n; return c != null && c.normal > 0 && byDbf.TryGetValue(c.normal, out n) ? n.id : id; }
+        public Card Golden(string id)
+        {
+            var c = Get(id); Card g;
+            if (c == null) return null;
+            if (c.normal > 0) return c;
+            return c.premium > 0 && byDbf.TryGetValue(c.premium, out g) ? g : null;
+        }
+        public string DescribeMeta(Meta meta)
+        {
+            if (meta.heroes.Count == 0 && meta.comps.Count == 0) return "Statistics not cached yet";
+            return meta.source + " · build " + meta.build + " · " + Age(meta.updatedAt) + (meta.scope == "" ? "" : " · " + meta.scope);
+        }
+        /// <summary>Takes over the other catalog's data; the Duos flag stays as it is.</summary>
+        public void Adopt(Catalog other)
+        {
+            Cards = other.Cards; SoloMeta = other.SoloMeta; DuosMeta = other.DuosMeta; Patch = other.Patch; Status = other.Status;
+            byId = other.byId; byDbf = other.byDbf;
+        }
+
+        static bool Updated(string when, out DateTime t) { return DateTime.TryParse(when, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out t); }
+        static string Age(string when)
+        {
+            DateTime t;
+            if (!Updated(when, out t)) return "of unknown age";
+            var hours = (DateTime.UtcNow - t).TotalHours;
+            return hours < 1 ? "updated within the hour" : hours < 48 ? "updated " + (int)hours + " h ago" : "updated " + (int)(hours / 24) + " days ago";
+        }
     }
 }

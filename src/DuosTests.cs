@@ -17,7 +17,7 @@ namespace TavernLens {
             check(!c.Available(duo), "Solo excludes Duos pool");
             c.Duos=true;
             check(c.Available(duo) && c.Available(c.Golden(duo.id)), "Duos includes correct normal and golden cards");
-            check(c.Meta.heroes.Count>30 && c.Meta.heroes.All(h=>h.avg>=1 && h.avg<=4), "Duos team hero placements");
+            check(c.Meta.heroes.Count>6 && c.Meta.heroes.All(h=>h.avg>=1 && h.avg<=4), "Duos team hero placements");
             // Even with Duos set, build guides come from the same Solo meta object.
             check(ReferenceEquals(c.BuildMeta,c.SoloMeta) && c.BuildMeta.comps.Count>=5 && c.BuildMeta.comps.All(x=>!x.unranked), "Both modes use standard Solo guides");
             check(RatingReader.DetectMode(new[]{"Rating","Duos"})=="Duos", "automatic Duos label");

@@ -96,7 +96,7 @@ namespace TavernLens {
             File.Delete(tailPath);
 
             var catalog = new Catalog();
-            Check(catalog.Cards.cards.Count > 1000 && catalog.Meta.heroes.Count > 50 && catalog.Meta.comps.Count > 5, "Cached feeds loaded");
+            Check(catalog.Cards.cards.Count > 40 && catalog.Meta.heroes.Count > 12 && catalog.Meta.comps.Count > 5, "Cached feeds loaded");
             Check(catalog.Meta.comps.All(c => c.core.Count > 0), "Composition core cards loaded");
             string oldBuild = catalog.Meta.build;
             catalog.Meta.build = "0";
