@@ -21,11 +21,11 @@ namespace TavernLens
             // Every source fails (nothing listens on the address): the earlier cache stays and the
             // failures are recorded.
             var dir = Path.Combine(Path.GetTempPath(), "tavernlens-update-test"); Directory.CreateDirectory(Path.Combine(dir, "data"));
-            var cards = Path.Combine(dir, "data", "cards.json"); File.WriteAllText(cards, "{\"build\":\"1\"}");
+            var cards = Path.Combine(dir, "data", "cards.json"); File.WriteAllText(cards, "{\"cards\":[],\"build\":\"1\"}");
             var start = new ProcessStartInfo(Path.Combine(Store.Root, "runtime", "node.exe"), "\"" + Path.Combine(Store.Root, "src", "update-data.cjs") + "\"") { UseShellExecute = false, WorkingDirectory = dir };
             start.EnvironmentVariables["TAVERNLENS_SOURCES"] = "http://127.0.0.1:9";
             using (var p = Process.Start(start)) { p.WaitForExit(60000); ok(p.ExitCode != 0, "failed refresh exits non-zero"); }
-            ok(File.ReadAllText(cards) == "{\"build\":\"1\"}" && File.ReadAllText(Path.Combine(dir, "data", "status.json")).Contains("HearthstoneJSON cards"), "failed source keeps its cache and is recorded");
+            ok(File.ReadAllText(cards) == "{\"cards\":[],\"build\":\"1\"}" && File.ReadAllText(Path.Combine(dir, "data", "status.json")).Contains("HearthstoneJSON cards"), "failed source keeps its cache and is recorded");
             return n;
         }
     }
