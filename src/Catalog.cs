@@ -42,10 +42,11 @@ namespace TavernLens
             {
                 if (Cards.cards.Count == 0) return "No card data cached yet · refresh web data";
                 return "Card build " + Cards.build + " · " + (Duos ? "Duos" : "Solo") + " rankings " + (Meta.heroes.Count == 0 ? "unavailable"
-                    : Age(Meta.updatedAt) + (MetaFresh ? "" : Meta.build != Cards.build ? " · previous patch (build " + Meta.build + ")" : " · out of date"));
+                    : "retrieved " + Age(Meta.updatedAt) + (MetaFresh ? "" : Meta.build != Cards.build ? " · previous patch (build " + Meta.build + ")" : " · out of date")
+                    + (Meta.sourceAge == "" ? "" : " · source: " + Meta.sourceAge));
             }
         }
-        /// <summary>Rankings for the current card build, updated within the last day.</summary>
+        /// <summary>Rankings for the current card build, retrieved within the last day.</summary>
         public bool MetaFresh { get { return Meta.build == Cards.build && MetaRecent; } }
         public bool MetaRecent { get { DateTime t; return Updated(Meta.updatedAt, out t) && DateTime.UtcNow - t < TimeSpan.FromHours(24); } }
 
@@ -71,7 +72,7 @@ namespace TavernLens
         public string DescribeMeta(Meta meta)
         {
             if (meta.heroes.Count == 0 && meta.comps.Count == 0) return "Statistics not cached yet";
-            return meta.source + " · build " + meta.build + " · " + Age(meta.updatedAt) + (meta.scope == "" ? "" : " · " + meta.scope);
+            return meta.source + " · build " + meta.build + " · retrieved " + Age(meta.updatedAt) + (meta.sourceAge == "" ? "" : " · " + meta.sourceAge) + (meta.scope == "" ? "" : " · " + meta.scope);
         }
         /// <summary>Takes over the other catalog's data; the Duos flag stays as it is.</summary>
         public void Adopt(Catalog other)
@@ -86,7 +87,7 @@ namespace TavernLens
             DateTime t;
             if (!Updated(when, out t)) return "of unknown age";
             var hours = (DateTime.UtcNow - t).TotalHours;
-            return hours < 1 ? "updated within the hour" : hours < 48 ? "updated " + (int)hours + " h ago" : "updated " + (int)(hours / 24) + " days ago";
+            return hours < 1 ? "within the hour" : hours < 48 ? (int)hours + " h ago" : (int)(hours / 24) + " days ago";
         }
     }
 }

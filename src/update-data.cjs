@@ -17,7 +17,7 @@ function write(file, value) { const f = path.join(data, file); fs.writeFileSync(
 // Firestone's .gz.json files come gzipped unless the server already decoded them.
 async function json(url, timeoutMs) { const b = await src.get(url, timeoutMs); return JSON.parse((b[0] === 0x1f && b[1] === 0x8b ? zlib.gunzipSync(b) : b).toString('utf8')); }
 async function step(name, work) { try { await work(); } catch (e) { errors.push(name + ': ' + e.message); } }
-const plain = t => (t || '').replace(/\[x\]/g, '').replace(/<\/?[a-z]+>/g, '').replace(/[$#](\d)/g, '$1').replace(/\s*\n\s*/g, ' ').trim();
+const plain = t => (t || '').replace(/\[x\]/g, '').replace(/<\/?[a-z]+>/g, '').replace(/[$#](\d)/g, '$1').replace(/([^.:!?])\s*\n\s*/g, '$1. ').replace(/\s*\n\s*/g, ' ').trim();
 
 function card(c) {
   const races = c.races || (c.race ? [c.race] : []);
@@ -39,9 +39,8 @@ function heroes(stats, names) {
 
 function meta(stats, build, scope, retrievalUrl, names, comps) {
   if (!stats.heroStats || stats.heroStats.length === 0) throw new Error('no hero statistics');
-  const updatedAt = stats.lastUpdateDate || new Date().toISOString();
   return { heroes: heroes(stats, names), comps, source: 'Firestone public statistics', url: 'https://www.firestoneapp.com/', retrievalUrl,
-    build, scope, updatedAt, sourceAge: age(updatedAt) };
+    build, scope, updatedAt: new Date().toISOString(), sourceAge: stats.lastUpdateDate ? age(stats.lastUpdateDate) : '' };
 }
 
 async function main() {
