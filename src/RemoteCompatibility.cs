@@ -36,7 +36,7 @@ namespace TavernLens
                 using (var w = new WebClient())
                 {
                     w.Headers[HttpRequestHeader.UserAgent] = "TavernLens/1.0.16";
-                    text = w.DownloadString(Url);
+                    text = w.DownloadString(Store.Source(Url));
                 }
                 var current = Store.Json().Deserialize<Compatibility>(File.ReadAllText(LocalFile));
                 var remote = Store.Json().Deserialize<Compatibility>(text);
