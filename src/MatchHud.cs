@@ -115,7 +115,7 @@ public static class MatchHud {
       }
       Text(g, main.Catalog.Name(game.hero), new Rectangle(6, y, w / 2 - 6, 34), 9, null, true, true);
       // A top four finish counts as good, or top two in Duos.
-      Text(g, Ordinal(game.placement), new Rectangle(w / 2, y, w / 4, 34), 11, game.placement <= (game.mode == "Duos" ? 2 : 4) ? Green : Red, true);
+      Text(g, Ordinal(game.placement), new Rectangle(w / 2, y, w / 4, 34), 11, game.placement <= ((game.mode ?? "").Contains("DUO") ? 2 : 4) ? Green : Red, true);
       bool rated = main.Session.Ratings.TryGetValue(game.key, out var change);
       Text(g, rated ? RatingReader.Signed(change.Delta) : "—", new Rectangle(w * 3 / 4, y, w / 4, 34), 9, rated ? (change.Delta >= 0 ? Green : Red) : Color.DarkGray);
       using (var pen = new Pen(Line)) g.DrawLine(pen, 0, y + 33, w, y + 33);
