@@ -27,22 +27,23 @@ function block(type,e,body,target) {
   put(`BLOCK_START BlockType=${type} Entity=${ref(e)} EffectCardId=System.Collections.Generic.List\`1[System.String] EffectIndex=0 Target=${target ? ref(target) : 0} SubOption=-1 TriggerKeyword=TAG_NOT_SET`);
   depth++; body(); depth--; put('BLOCK_END');
 }
-function flush(between){  // GameState prints each packet ahead of PowerTaskList
+function flush(between){  // GameState prints ahead of PowerTaskList
   say('GameState.DebugPrintPowerList() - Count='+pk.length); for(const p of pk)say('GameState.DebugPrintPower() - '+p[0]);
   if(between)between();
   say(`PowerTaskList.DebugDump() - ID=${++list} ParentID=0 PreviousID=0 TaskCount=${pk.length}`); for(const p of pk)say('PowerTaskList.DebugPrintPower() - '+p[1]); pk=[]; depth=0;
 }
 const board=c=>Object.values(E).filter(e=>e.t.CONTROLLER==c&&e.t.ZONE=='PLAY'&&e.t.CARDTYPE=='MINION').sort((a,b)=>a.t.ZONE_POSITION-b.t.ZONE_POSITION);
 const line=c=>board(c).forEach((e,i)=>e.t.ZONE_POSITION!=i+1&&tag(e,'ZONE_POSITION',i+1));
-function match(turns,place,opponents) {
+function match(turns,place,opponents,bg=1) {  // bg=0: a ranked game, no result
   E={}; next=4; ticks+=3e9;
-  game=E[1]={player:'GameEntity',t:{}}; me=E[2]={player:NAME,t:{}}; dummy=E[3]={player:'The Innkeeper',t:{}};
+  game=E[1]={player:'GameEntity',t:{}}; me=E[2]={player:NAME,t:{}}; dummy=E[3]={player:bg?'The Innkeeper':'Rival#2871',t:{}};
   put('CREATE_GAME'); depth=1; put('GameEntity EntityID=1'); tags(game,{CARDTYPE:'GAME',ZONE:'PLAY',STATE:'RUNNING',ENTITY_ID:1});
-  for (const [e,id,x] of [[me,ME,{PLAYSTATE:'PLAYING'}],[dummy,BOB,{BACON_DUMMY_PLAYER:1}]]){
+  for (const [e,id,x] of [[me,ME,{PLAYSTATE:'PLAYING'}],[dummy,BOB,bg?{BACON_DUMMY_PLAYER:1}:{PLAYSTATE:'PLAYING'}]]){
     put(`Player EntityID=${e == me ? 2 : 3} PlayerID=${id} GameAccountId=[hi=${e == me ? '144115198130930503 lo=27839210' : '0 lo=0'}]`);
     tags(e,{PLAYER_ID:id,TEAM_ID:id,CONTROLLER:id,CARDTYPE:'PLAYER',...x});}
-  flush(()=>['BuildNumber='+(data.build||'229215'),'GameType=GT_BATTLEGROUNDS','FormatType=FT_WILD','ScenarioID=3459',`PlayerID=${ME}, PlayerName=${NAME}`,
-    `PlayerID=${BOB}, PlayerName=The Innkeeper`].forEach(s=>say('GameState.DebugPrintGame() - '+s)));
+  flush(()=>['BuildNumber='+(data.build||'229215'),bg?'GameType=GT_BATTLEGROUNDS':'GameType=GT_RANKED',bg?'FormatType=FT_WILD':'FormatType=FT_STANDARD','ScenarioID='+(bg?3459:2),`PlayerID=${ME}, PlayerName=${NAME}`,
+    `PlayerID=${BOB}, PlayerName=${dummy.player}`].forEach(s=>say('GameState.DebugPrintGame() - '+s)));
+  if(!bg) { for(let t=1; t<=turns; t++)tag(game,'TURN',t); tag(me,'PLAYSTATE','WON'); tag(game,'STATE','COMPLETE'); return flush();}
   tag(me,'HERO_ENTITY',hero(['TB_BaconShop_HERO_PH','Battlegrounds Hero'],{CONTROLLER:ME,ZONE:'PLAY'}).id);
   const bob=hero(['TB_BaconShopBob','Bob'],{CONTROLLER:BOB,ZONE:'PLAY'}); tag(dummy,'HERO_ENTITY',bob.id);
   const offer=[0,1,2,3].map(i=>hero(heroes[(rnd(3)+i*3+turns)%heroes.length],{CONTROLLER:ME,ZONE:'HAND',ZONE_POSITION:i+1}));
@@ -95,7 +96,7 @@ function match(turns,place,opponents) {
   }
   tag(Object.values(lobby).find(h=>h.t[LB]==place),LB,own.t[LB]); tag(own,LB,place); tag(me,'PLAYSTATE',place==1?'WON':'LOST'); tag(game,'STATE','COMPLETE'); flush();
 }
-match(3,7,[2,6,8]);
+match(9,0,[],0);
 match(13,3,[1,2,3,4,6]);
 fs.mkdirSync(path.dirname(path.resolve(file)),{recursive:true});
 fs.writeFileSync(file,out.join('\n')+'\n');
