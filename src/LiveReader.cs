@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -52,7 +53,13 @@ namespace TavernLens
     /// </summary>
     public class LiveReader : IDisposable
     {
-        public MatchState Latest = new MatchState();
+        // The match is recovered on the worker into a state nobody else reads; after that the worker only queues
+        // lines, and Latest feeds them on the caller's thread, so the UI never reads a state that is being changed.
+        MatchState latest = new MatchState();
+        readonly MatchState recovering = new MatchState();
+        readonly ConcurrentQueue<string> pending = new ConcurrentQueue<string>();
+        public MatchState Latest { get { Apply(); return latest; } }
+        void Apply() { string l; if (CaughtUp) lock (pending) while (pending.TryDequeue(out l)) latest.Feed(l); }
         public volatile bool CaughtUp;
         public string Error = "";
         readonly List<MatchRecord> done = new List<MatchRecord>();
@@ -61,8 +68,8 @@ namespace TavernLens
 
         public LiveReader(string path)
         {
-            Latest.Stream = path;
-            Latest.OnComplete = r => { lock (done) done.Add(r); };
+            recovering.Stream = path;
+            recovering.OnComplete = r => { lock (done) done.Add(r); };
             worker = new Thread(() => Follow(path)) { IsBackground = true };
             worker.Start();
         }
@@ -76,10 +83,10 @@ namespace TavernLens
                 while (!stop.IsCancellationRequested)
                 {
                     int lines = 0;
-                    try { tail.Poll(l => { lines++; Latest.Feed(l); }, 1048576); Error = ""; }
+                    try { tail.Poll(l => { lines++; if (CaughtUp) pending.Enqueue(l); else recovering.Feed(l); }, 1048576); Error = ""; }
                     catch (Exception e) { Error = e.Message; }
                     // The replay is done once a poll finds nothing new; from then on the file is followed.
-                    if (lines == 0) { CaughtUp = true; stop.Token.WaitHandle.WaitOne(100); }
+                    if (lines == 0) { latest = recovering; CaughtUp = true; stop.Token.WaitHandle.WaitOne(100); }
                 }
             }
         }
@@ -87,7 +94,7 @@ namespace TavernLens
         /// <summary>
         /// Results completed since the last call; the recovered match was unfinished, so none is old.
         /// </summary>
-        public MatchRecord[] Drain() { lock (done) { var a = done.ToArray(); done.Clear(); return a; } }
+        public MatchRecord[] Drain() { Apply(); lock (done) { var a = done.ToArray(); done.Clear(); return a; } }
 
         /// <summary>
         /// Where the last match starts (its GameState CREATE_GAME, ahead of the game description lines), and whether it

@@ -20,4 +20,8 @@ if ! xvfb-run -a -s "-screen 0 1920x1080x24" mono bin/TavernLens.exe --test "$re
   echo "0 passed, 1 failed"
   exit 1
 fi
+# The typed commands that write files: each must leave its output.
+xvfb-run -a -s "-screen 0 1920x1080x24" mono bin/TavernLens.exe --buff-replay "$log" "$work/peaks.json"
+xvfb-run -a -s "-screen 0 1920x1080x24" mono bin/TavernLens.exe --hud-screenshots "$work/hud"
+ls "$work/peaks.json" "$work/hud/TavernLens-left-menu.png" "$work/hud/TavernLens-combat-menu.png" >/dev/null
 node -e 'const r=JSON.parse(require("fs").readFileSync(process.argv[1],"utf8")); console.log(JSON.stringify(r.match)); console.log(r.tests+" passed, 0 failed")' "$results"
