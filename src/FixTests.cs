@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 
 namespace TavernLens
 {
@@ -15,11 +16,12 @@ namespace TavernLens
             Action<bool, string> ok = (b, s) => { if (!b) throw new Exception("Fix test: " + s); n++; };
             // Combat odds through the simulator: a stronger board wins more, and the figures sum to 100.
             Func<int, string, int, Entity> m = (id, c, a) => { var e = new Entity { Id = id, CardId = c }; e.Tags["ATK"] = e.Tags["HEALTH"] = a + ""; e.Tags["CARDTYPE"] = "MINION"; return e; };
+            // Runs start off the UI thread: a Wait there would block the continuation they post back.
             var run = new CombatRunner();
-            Func<int, Odds> sim = a => { run.Run(new FightSnapshot { Key = "k" + a, Turn = 3, Friendly = { m(1, "BGS_049", a) }, Enemy = { m(2, "BGS_049", 3), m(3, "BGS_049", 2) } }).Wait(); return run.Result; };
+            Func<int, Odds> sim = a => { Task.Run(() => run.Run(new FightSnapshot { Key = "k" + a, Turn = 3, Friendly = { m(1, "BGS_049", a) }, Enemy = { m(2, "BGS_049", 3), m(3, "BGS_049", 2) } })).Wait(); return run.Result; };
             var weak = sim(1); var strong = sim(9);
             ok(weak.status == "estimate" && weak.key == "k1" && Math.Abs(weak.win.Value + weak.draw.Value + weak.loss.Value - 100) < 0.2 && strong.win > weak.win + 20, "simulated odds");
-            run.Run(new FightSnapshot { Key = "x", Friendly = { m(1, "NOT_A_CARD", 1) } }).Wait();
+            Task.Run(() => run.Run(new FightSnapshot { Key = "x", Friendly = { m(1, "NOT_A_CARD", 1) } })).Wait();
             ok(run.Result.status == "withheld" && run.Result.win == null && CombatRunner.Explain(run.Result.reason) != run.Result.reason, "unknown card withholds odds");
             // A rating reading applies only once the same mode and value are read twice in a row.
             var r = new RatingReader(null);
