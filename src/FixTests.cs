@@ -36,6 +36,14 @@ namespace TavernLens
             var start = new ProcessStartInfo(Path.Combine(Store.Root, "runtime", "node.exe"), "\"" + Path.Combine(Store.Root, "src", "cache-art.cjs") + "\"") { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardError = true };
             using (var p = Process.Start(start)) { p.StandardInput.Write("[\"BG31_803\",\"BGS_061\"]"); p.StandardInput.Close(); p.StandardError.ReadToEnd(); p.WaitForExit(60000); }
             ok(File.Exists(Path.Combine(art, "BG31_803.png")) && !File.Exists(Path.Combine(art, "BGS_061.png")), "art helper keeps images only");
+            // A Duos game's placement is coloured by the Duos rule (top two), whatever the log calls the mode.
+            using (var main = new Main()) using (var b = new System.Drawing.Bitmap(260, 360)) using (var g = System.Drawing.Graphics.FromImage(b))
+            {
+                main.Session = new SessionData(); main.Session.Games.Add(new MatchRecord { key = "duo", hero = "x", placement = 3, mode = "GT_BATTLEGROUNDS_DUO" });
+                MatchHud.Session(g, 260, 360, main, null, false);
+                bool red = false; for (int x = 130; x < 195; x++) for (int y = 316; y < 350; y++) { var c = b.GetPixel(x, y); red |= c.R > 150 && c.G < 120; }
+                ok(red, "Duos third place counts as a loss");
+            }
             return n;
         }
     }
