@@ -19,7 +19,8 @@ namespace TavernLens
         static bool held;
         static Floating dragging; static Control grabbed; static Point start, startOffset;
 
-        public static bool Alt { get { return (Control.ModifierKeys & Keys.Alt) != 0; } }
+        // Held anywhere: the game has the keyboard focus, not the overlay.
+        public static bool Alt { get { return (Native.GetAsyncKeyState(0x12) & 0x8000) != 0; } }
 
         // Called from Floating's constructor, before the handle exists. The key defaults to the
         // type name, so the side guide (Overlay) and the session panel keep their own offsets.

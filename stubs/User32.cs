@@ -1,5 +1,5 @@
 // Stand-in for Windows' user32 (window styles, layered windows, topmost placement, hotkeys, the
-// foreground window). Mono maps user32.dll to no-op stubs, so off Windows the build compiles this
+// foreground window, key state). Mono maps user32.dll to no-op stubs, so off Windows the build compiles this
 // file in place of Native's P/Invoke declarations. It answers over Windows Forms' own windows
 // (Control.FromHandle): extended styles and layered attributes are kept per handle, SetWindowPos
 // moves, sizes and shows the form, the client rectangle comes from the control.
@@ -40,6 +40,8 @@ namespace TavernLens
             lock (layered) if ((GetWindowLong(h, GwlExStyle) & WsExLayered) == 0 || !layered.TryGetValue(h, out a)) return false;
             key = a.Item1; alpha = a.Item2; flags = a.Item3; return true;
         }
+        // The key state as this process sees it: here only our own windows have the keyboard.
+        public static short GetAsyncKeyState(int key) { return (short)(key == 0x12 && (Control.ModifierKeys & Keys.Alt) != 0 ? -32768 : 0); }
         public static bool SetWindowPos(IntPtr h, IntPtr after, int x, int y, int w, int ht, uint flags)
         {
             var f = Control.FromHandle(h) as Form;
