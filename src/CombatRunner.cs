@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -124,22 +123,13 @@ namespace TavernLens
 
         static Odds Simulate(string input)
         {
-            var start = new ProcessStartInfo(Path.Combine(Store.Root, "runtime", "node.exe"),
-                "\"" + Path.Combine(Folder, "run.cjs") + "\" \"" + Path.Combine(Store.Data, "cards.json") + "\"")
-            { UseShellExecute = false, CreateNoWindow = true, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = Folder };
             try
             {
-                using (var node = Process.Start(start))
-                {
-                    var output = node.StandardOutput.ReadToEndAsync();
-                    node.StandardError.ReadToEndAsync();
-                    node.StandardInput.Write(input);
-                    node.StandardInput.Close();
-                    if (!node.WaitForExit(TimeoutMs)) { node.Kill(); return new Odds { reason = "timeout" }; }
-                    var r = Store.Json().Deserialize<Dictionary<string, object>>(output.Result);
-                    Func<string, double> p = k => Convert.ToDouble(r[k]);
-                    return new Odds { status = "estimate", win = p("won"), draw = p("tied"), loss = p("lost"), winLethal = p("wonLethal"), lossLethal = p("lostLethal") };
-                }
+                var output = Store.Node(Path.Combine("simulator", "run.cjs"), "\"" + Path.Combine(Store.Data, "cards.json") + "\"", input, TimeoutMs);
+                if (output == null) return new Odds { reason = "timeout" };
+                var r = Store.Json().Deserialize<Dictionary<string, object>>(output);
+                Func<string, double> p = k => Convert.ToDouble(r[k]);
+                return new Odds { status = "estimate", win = p("won"), draw = p("tied"), loss = p("lost"), winLethal = p("wonLethal"), lossLethal = p("lostLethal") };
             }
             catch { return new Odds { reason = "failed" }; }
         }

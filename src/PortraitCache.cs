@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -65,20 +64,7 @@ namespace TavernLens
                 ids = pending.Take(80).ToArray();
                 foreach (var id in ids) pending.Remove(id);
             }
-            try
-            {
-                using (var p = new Process { StartInfo = new ProcessStartInfo(Path.Combine(Store.Root, "runtime", "node.exe"),
-                    "\"" + Path.Combine(Store.Root, "src", "cache-art.cjs") + "\" --portraits") { UseShellExecute = false, CreateNoWindow = true,
-                    RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true } })
-                {
-                    p.Start();
-                    p.StandardOutput.ReadToEndAsync();
-                    p.StandardError.ReadToEndAsync();
-                    p.StandardInput.Write(Store.Json().Serialize(ids));
-                    p.StandardInput.Close();
-                    if (!p.WaitForExit(90000)) p.Kill();
-                }
-            }
+            try { Store.Node(Path.Combine("src", "cache-art.cjs"), "--portraits", Store.Json().Serialize(ids), 90000); }
             catch { }
             lock (pending) busy = false;
             // The next Get looks on disk again for what the helper may have written.

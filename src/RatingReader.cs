@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -71,16 +70,9 @@ namespace TavernLens
         /// <summary>Runs src/read-rating.cjs on the image; a helper that fails gives an error and no text.</summary>
         static RatingOcr Recognize(string file)
         {
-            using (var p = new Process { StartInfo = new ProcessStartInfo(Path.Combine(Store.Root, "runtime", "node.exe"),
-                "\"" + Path.Combine(Store.Root, "src", "read-rating.cjs") + "\" \"" + file + "\"") { UseShellExecute = false, CreateNoWindow = true,
-                RedirectStandardOutput = true, RedirectStandardError = true } })
-            {
-                p.Start();
-                p.StandardError.ReadToEndAsync();
-                var output = p.StandardOutput.ReadToEndAsync();
-                if (!p.WaitForExit(60000)) { p.Kill(); return new RatingOcr { error = "Text recognition timed out" }; }
-                return Store.Json().Deserialize<RatingOcr>(output.Result) ?? new RatingOcr { error = "No output" };
-            }
+            var output = Store.Node(Path.Combine("src", "read-rating.cjs"), "\"" + file + "\"", null, 60000);
+            if (output == null) return new RatingOcr { error = "Text recognition timed out" };
+            return Store.Json().Deserialize<RatingOcr>(output) ?? new RatingOcr { error = "No output" };
         }
 
         /// <summary>A reading counts once the same mode and value are read twice in a row.</summary>

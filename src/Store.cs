@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Web.Script.Serialization;
 
@@ -32,6 +33,25 @@ namespace TavernLens
             var path = Path.Combine(Data, file);
             File.WriteAllText(path + ".tmp", Json().Serialize(value));
             File.Copy(path + ".tmp", path, true); File.Delete(path + ".tmp");
+        }
+        /// <summary>
+        /// Runs a Node helper (a script below Root) under runtime/node.exe with input on its
+        /// standard input; returns its standard output, or null when it ran past timeoutMs and
+        /// was killed.
+        /// </summary>
+        public static string Node(string script, string arguments, string input, int timeoutMs)
+        {
+            var start = new ProcessStartInfo(Path.Combine(Root, "runtime", "node.exe"), "\"" + Path.Combine(Root, script) + "\" " + arguments)
+                { UseShellExecute = false, CreateNoWindow = true, RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+            using (var p = Process.Start(start))
+            {
+                var output = p.StandardOutput.ReadToEndAsync();
+                p.StandardError.ReadToEndAsync();
+                p.StandardInput.Write(input ?? "");
+                p.StandardInput.Close();
+                if (!p.WaitForExit(timeoutMs)) { p.Kill(); return null; }
+                return output.Result;
+            }
         }
         /// <summary>
         /// The address an outside URL is fetched from: unchanged, or, when TAVERNLENS_SOURCES names
