@@ -14,10 +14,10 @@ namespace TavernLens
     /// </summary>
     public class Catalog
     {
-        public CardData Cards = new CardData();
-        public Meta SoloMeta = new Meta(), DuosMeta = new Meta();
-        public PatchNote Patch = new PatchNote();
-        public RefreshStatus Status = new RefreshStatus();
+        public CardData Cards;
+        public Meta SoloMeta, DuosMeta;
+        public PatchNote Patch;
+        public RefreshStatus Status;
         public bool Duos;
         Dictionary<string, Card> byId = new Dictionary<string, Card>();
         Dictionary<int, Card> byDbf = new Dictionary<int, Card>();
