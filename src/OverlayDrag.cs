@@ -27,8 +27,9 @@ namespace TavernLens
         public static void Register(Floating surface)
         {
             surface.LayoutKey = surface.GetType().Name;
-            // Main has read the same file just before it built its surfaces.
-            if (saved == null) saved = Store.Read("settings.json", new Settings()).Panels;
+            // Main has read the same file just before it built its surfaces. A diagnostic run
+            // (--test, screenshots, replays) keeps the default layout and saves no offsets.
+            if (saved == null) saved = Program.DiagnosticMode ? new Dictionary<string, PanelOffset>() : Store.Read("settings.json", new Settings()).Panels;
             PanelOffset offset;
             if (saved.TryGetValue(surface.LayoutKey, out offset)) surface.LayoutOffset = new Point(offset.X, offset.Y);
             surfaces.Add(surface);
@@ -73,7 +74,7 @@ namespace TavernLens
                     grabbed.Capture = false;
                     saved[dragging.LayoutKey] = new PanelOffset { X = offset.X, Y = offset.Y };
                     var main = Application.OpenForms.OfType<Main>().FirstOrDefault();
-                    if (main != null) { main.Settings.Panels[dragging.LayoutKey] = saved[dragging.LayoutKey]; main.SavePreferences(); }
+                    if (main != null && !Program.DiagnosticMode) { main.Settings.Panels[dragging.LayoutKey] = saved[dragging.LayoutKey]; main.SavePreferences(); }
                     dragging = null; grabbed = null;
                 }
                 return true;
