@@ -126,7 +126,7 @@ namespace TavernLens {
             var path = Path.Combine(Store.Root, "assets", "buffs", kind + ".jpg");
             // Copying into a new Bitmap releases the file handle that Image.FromFile would
             // otherwise hold; unreadable or invalid files are treated as having no icon.
-            try { if (File.Exists(path)) using (var source = Image.FromFile(path)) image = new Bitmap(source); } catch (ArgumentException) { image = null; } catch (IOException) { image = null; }
+            try { if (File.Exists(path)) using (var source = Image.FromFile(path)) image = new Bitmap(source); } catch (ArgumentException) { image = null; } catch (IOException) { image = null; } catch (OutOfMemoryException) { image = null; }
             localIcons[kind] = image;
             return image;
         }

@@ -43,6 +43,13 @@ namespace TavernLens
                 MatchHud.Session(g, 260, 360, main, null, false);
                 bool red = false; for (int x = 130; x < 195; x++) for (int y = 316; y < 350; y++) { var c = b.GetPixel(x, y); red |= c.R > 150 && c.G < 120; }
                 ok(red, "Duos third place counts as a loss");
+                // A buff icon file that is not an image draws as no icon, in the counters and the session panel.
+                var icons = Path.Combine(Store.Root, "assets", "buffs"); bool made = !Directory.Exists(Path.Combine(Store.Root, "assets")), drawn = true;
+                Directory.CreateDirectory(icons); File.WriteAllText(Path.Combine(icons, "Beast.jpg"), "not an image");
+                try { BuffCounters.DrawChip(g, new System.Drawing.Rectangle(0, 0, 150, 64), ChipKind.Beast, "+1"); MatchHud.Session(g, 260, 360, main, null, false); }
+                catch (OutOfMemoryException) { drawn = false; }
+                finally { File.Delete(Path.Combine(icons, "Beast.jpg")); if (made) Directory.Delete(Path.Combine(Store.Root, "assets"), true); }
+                ok(drawn, "a buff icon that is no image draws as none");
             }
             return n;
         }

@@ -163,7 +163,7 @@ namespace TavernLens {
             // The updater runs as a child process with a 180 second limit. On timeout it is killed
             // and the cached data stays in use; a nonzero exit code only marks some sources as
             // failed.
-            try{int status=await Task.Run(delegate{var p=Process.Start(new ProcessStartInfo(Path.Combine(Store.Root,"runtime","node.exe"),"\""+Path.Combine(Store.Root,"src","update-data.cjs")+"\""){UseShellExecute=false,CreateNoWindow=true,WorkingDirectory=Store.Root});if(!p.WaitForExit(180000)){p.Kill();throw new Exception("Refresh timed out; cached data retained.");}int result=p.ExitCode;p.Dispose();RemoteCompatibility.Sync();return result;});
+            try{int status=await Task.Run(delegate{int result;using(var p=Process.Start(new ProcessStartInfo(Path.Combine(Store.Root,"runtime","node.exe"),"\""+Path.Combine(Store.Root,"src","update-data.cjs")+"\""){UseShellExecute=false,CreateNoWindow=true,WorkingDirectory=Store.Root})){if(!p.WaitForExit(180000)){p.Kill();throw new Exception("Refresh timed out; cached data retained.");}result=p.ExitCode;}RemoteCompatibility.Sync();return result;});
                 // The new catalog is built off the UI thread and then adopted, so the grids never
                 // see a half-loaded catalog.
                 var catalog=await Task.Run(delegate { return new Catalog(); });Catalog.Adopt(catalog);ArtCleanup.PruneInBackground(Catalog.Cards.build);Populate();error=status==0?"":"Some sources could not refresh. See Setup and sources.";
@@ -269,8 +269,7 @@ namespace TavernLens {
             Overlay.Guide.Preview.Hide();Overlay.Guide.SelectMode(1);Application.DoEvents();SaveShot(Overlay,Path.Combine(output,"Right-Builds.png"));
             SaveShot(Overlay.SessionBox,Path.Combine(output,"Left-Session.png"));
             if(Catalog.BuildMeta.comps.Count>0){Overlay.Guide.OpenBuild(Catalog.BuildMeta.comps[0].name);Application.DoEvents();SaveShot(Overlay,Path.Combine(output,"Build-Details.png"));}
-            // First() throws when there are no comps, unlike the guarded step above.
-            Overlay.Pinned=Catalog.BuildMeta.comps.First().name;Overlay.Guide.Collapsed=true;Overlay.Guide.RefreshRows(false);Overlay.Guide.Sync();Overlay.Follow(Handle,true);Application.DoEvents();SaveShot(Overlay,Path.Combine(output,"Collapsed.png"));
+            if(Catalog.BuildMeta.comps.Count>0)Overlay.Pinned=Catalog.BuildMeta.comps.First().name;Overlay.Guide.Collapsed=true;Overlay.Guide.RefreshRows(false);Overlay.Guide.Sync();Overlay.Follow(Handle,true);Application.DoEvents();SaveShot(Overlay,Path.Combine(output,"Collapsed.png"));
             closing=true;Close();}
         /// <summary>
         /// The UI gets about 250 ms of message pumping before capture so layout and painting can

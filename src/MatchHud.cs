@@ -51,9 +51,10 @@ public static class MatchHud {
     if (icons.TryGetValue(name, out var image)) return image;
     var path = System.IO.Path.Combine(Store.Root, "assets", "buffs", name == "Aberration" ? "Haunted.jpg" : name == "Beast" ? "Beast.jpg" : "Tavern" + name + ".jpg");
     if (!System.IO.File.Exists(path)) return null;
-    // The loaded bitmap is copied and the source disposed so the file on disk is not held open.
-    using var source = Image.FromFile(path);
-    return icons[name] = new Bitmap(source);
+    // The loaded bitmap is copied and the source disposed so the file on disk is not held open;
+    // a file that is not an image is kept as no icon.
+    try { using var source = Image.FromFile(path); return icons[name] = new Bitmap(source); }
+    catch (OutOfMemoryException) { return icons[name] = null; }
   }
   /// <summary>
   /// Zero or negative means no placement is known, for example 3 gives "3rd" and 0 gives a dash.

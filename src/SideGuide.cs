@@ -54,7 +54,7 @@ namespace TavernLens {
   /// If no comp has this name, selected stays null and the build list is shown instead of a detail
   /// view.
   /// </summary>
-  public void OpenBuild(string name){Mode=1;selected=main.Catalog.BuildMeta.comps.FirstOrDefault(c=>c.name==name);RefreshRows();}
+  public void OpenBuild(string name){SelectMode(1);selected=main.Catalog.BuildMeta.comps.FirstOrDefault(c=>c.name==name);RefreshRows();}
   public void RefreshRows(bool preserveScroll=false){
    // The filter handlers can fire while the constructor is still setting combo indices. At that
    // point the list field is still null, so the call returns early.
