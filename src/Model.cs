@@ -83,9 +83,9 @@ namespace TavernLens
     /// <summary>
     /// A composition paired with how much of it the board holds.
     /// </summary>
-    public class cw<TComp, TOverlap>
+    public class CompOverlap<TComp, TOverlap>
     {
         public readonly TComp Comp; public readonly TOverlap Overlap;
-        public cw(TComp comp, TOverlap overlap) { Comp = comp; Overlap = overlap; }
+        public CompOverlap(TComp comp, TOverlap overlap) { Comp = comp; Overlap = overlap; }
     }
 }
