@@ -65,7 +65,7 @@ namespace TavernLens
             // example, local ["100"] and remote ["100","101","x"] add "101".
             var additions = (remote.testedCardBuilds ?? new List<string>()).Where(b => !string.IsNullOrEmpty(b) && b.All(char.IsDigit) && !local.testedCardBuilds.Contains(b)).ToList();
             if (additions.Count == 0) return null;
-            var merged = new Compatibility
+            return new Compatibility
             {
                 engine = local.engine,
                 version = local.version,
@@ -75,7 +75,6 @@ namespace TavernLens
                 testedCardBuild = additions.Last(),
                 reviewedAt = remote.reviewedAt ?? local.reviewedAt
             };
-            return merged;
         }
     }
 }
