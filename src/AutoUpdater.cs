@@ -41,9 +41,9 @@ namespace TavernLens
                         File.WriteAllBytes(file, zip);
                         // The script waits for this process to end, unpacks over the install and
                         // starts the program again.
-                        Func<string, string> q = s => "'" + s.Replace("'", "''") + "'";
+                        Func<string, string> quote = s => "'" + s.Replace("'", "''") + "'";
                         var script = Path.Combine(folder, "apply.cmd");
-                        File.WriteAllText(script, "@powershell -NoProfile -Command \"Wait-Process -Id " + Process.GetCurrentProcess().Id + " -ErrorAction SilentlyContinue; Expand-Archive -Force -LiteralPath " + q(file) + " -DestinationPath " + q(Store.Root) + "; Start-Process " + q(Assembly.GetEntryAssembly().Location) + "\"\r\n");
+                        File.WriteAllText(script, "@powershell -NoProfile -Command \"Wait-Process -Id " + Process.GetCurrentProcess().Id + " -ErrorAction SilentlyContinue; Expand-Archive -Force -LiteralPath " + quote(file) + " -DestinationPath " + quote(Store.Root) + "; Start-Process " + quote(Assembly.GetEntryAssembly().Location) + "\"\r\n");
                         main.SetUpdateStatus("UPDATE " + m.version + " VERIFIED · restarting to install");
                         // Off Windows the .cmd cannot run, so the staged zip is left for a manual install.
                         if (Environment.OSVersion.Platform == PlatformID.Win32NT)

@@ -32,7 +32,7 @@ namespace TavernLens {
   var ladder=Enumerable.Range(1,100).Select(i=>new HeroRank{id="h"+i,avg=3.0+i*0.02}).ToList();expect(HeroChoices.Grade(ladder[0],ladder)=="S"&&HeroChoices.Grade(ladder[99],ladder)=="D","derived tiers span ranking");expect(HeroChoices.Grade(null,ladder)=="—","no fabricated missing tier");
   // 16:9 clients of 1280x720 up to 2560x1440, with 2 or 4 badges. Only neighbouring badges are
   // checked for overlap.
-  foreach(int h in new[]{720,1080,1440})foreach(var short2 in new[]{true,false}){var n=short2?2:4;var game=new Rectangle(0,0,h*16/9,h);var b=Enumerable.Range(0,n).Select(i=>HeroChoices.BadgeBounds(game,i,n)).ToArray();expect(b.All(v=>game.Contains(v)),"badges remain inside client");expect(b.Zip(b.Skip(1),(a,c)=>!a.IntersectsWith(c)).All(v=>v),"badges do not overlap");}
+  foreach(int h in new[]{720,1080,1440})foreach(var twoBadges in new[]{true,false}){var n=twoBadges?2:4;var game=new Rectangle(0,0,h*16/9,h);var b=Enumerable.Range(0,n).Select(i=>HeroChoices.BadgeBounds(game,i,n)).ToArray();expect(b.All(v=>game.Contains(v)),"badges remain inside client");expect(b.Zip(b.Skip(1),(a,c)=>!a.IntersectsWith(c)).All(v=>v),"badges do not overlap");}
   return count;}
  /// <summary>
  /// Badges are spaced 236px apart from x=18, with ratings 3.85 to 4.51.

@@ -161,10 +161,10 @@ namespace TavernLens {
             } else {
                 DrawIcon(g, r, kind);
             }
-            using (var value_font = Theme.Font(13, true))
-            TextRenderer.DrawText(g, value, value_font, new Rectangle(r.X + 54, r.Y + 16, r.Width - 57, 28), Color.White, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
-            using (var label_font = Theme.Font(7.5f, true))
-            TextRenderer.DrawText(g, Label(kind), label_font, new Rectangle(r.X, r.Y + 51, r.Width, 13), accent, TextFormatFlags.HorizontalCenter | TextFormatFlags.NoPadding);
+            using (var valueFont = Theme.Font(13, true))
+            TextRenderer.DrawText(g, value, valueFont, new Rectangle(r.X + 54, r.Y + 16, r.Width - 57, 28), Color.White, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
+            using (var labelFont = Theme.Font(7.5f, true))
+            TextRenderer.DrawText(g, Label(kind), labelFont, new Rectangle(r.X, r.Y + 51, r.Width, 13), accent, TextFormatFlags.HorizontalCenter | TextFormatFlags.NoPadding);
         }
 
         /// <summary>
@@ -235,9 +235,9 @@ namespace TavernLens {
                 default:
                     // Any kind without its own case gets the gem shape, matching Label's blood gem
                     // fallback.
-                    var heart = new[] { new Point(x + 23, y + 8), new Point(x + 39, y + 25), new Point(x + 29, y + 43), new Point(x + 12, y + 35), new Point(x + 13, y + 17) };
-                    using (var brush = new SolidBrush(Color.FromArgb(181, 23, 47))) g.FillPolygon(brush, heart);
-                    using (var pen = new Pen(Color.FromArgb(255, 142, 153), 2)) { g.DrawPolygon(pen, heart); g.DrawLine(pen, heart[0], heart[3]); g.DrawLine(pen, heart[0], heart[2]); }
+                    var gem = new[] { new Point(x + 23, y + 8), new Point(x + 39, y + 25), new Point(x + 29, y + 43), new Point(x + 12, y + 35), new Point(x + 13, y + 17) };
+                    using (var brush = new SolidBrush(Color.FromArgb(181, 23, 47))) g.FillPolygon(brush, gem);
+                    using (var pen = new Pen(Color.FromArgb(255, 142, 153), 2)) { g.DrawPolygon(pen, gem); g.DrawLine(pen, gem[0], gem[3]); g.DrawLine(pen, gem[0], gem[2]); }
                     break;
             }
         }

@@ -128,8 +128,8 @@ namespace TavernLens
                 var output = Store.Node(Path.Combine("simulator", "run.cjs"), "\"" + Path.Combine(Store.Data, "cards.json") + "\"", input, TimeoutMs);
                 if (output == null) return new Odds { reason = "timeout" };
                 var r = Store.Json().Deserialize<Dictionary<string, object>>(output);
-                Func<string, double> p = k => Convert.ToDouble(r[k]);
-                return new Odds { status = "estimate", win = p("won"), draw = p("tied"), loss = p("lost"), winLethal = p("wonLethal"), lossLethal = p("lostLethal") };
+                Func<string, double> percent = k => Convert.ToDouble(r[k]);
+                return new Odds { status = "estimate", win = percent("won"), draw = percent("tied"), loss = percent("lost"), winLethal = percent("wonLethal"), lossLethal = percent("lostLethal") };
             }
             catch { return new Odds { reason = "failed" }; }
         }

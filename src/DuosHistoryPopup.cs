@@ -143,17 +143,17 @@ namespace TavernLens {
                         new Rectangle(12, y + 8, Width - 24, 26), r == 0 ? Theme.Gold : Theme.Green, TextFormatFlags.EndEllipsis);
                 if (snap != null) {
                     // Cards share the width at up to 112 px each and are centred. Max(1, …) avoids
-                    // dividing by zero on an empty board. With Width 300 and 7 cards, cw = 40 and
+                    // dividing by zero on an empty board. With Width 300 and 7 cards, cardWidth = 40 and
                     // startX = 10.
-                    int cw = Math.Min(112, (Width - 20) / Math.Max(1, snap.Enemy.Count)), startX = (Width - cw * snap.Enemy.Count) / 2;
+                    int cardWidth = Math.Min(112, (Width - 20) / Math.Max(1, snap.Enemy.Count)), startX = (Width - cardWidth * snap.Enemy.Count) / 2;
                     for (int i = 0; i < snap.Enemy.Count; i++) {
                         var m = snap.Enemy[i];
                         var img = PortraitCache.Get(main.Catalog.BaseId(m.CardId), main.Catalog.Cards.build);
                         // The card area starts below the 40 px name band and leaves 8 px at the
                         // row bottom.
-                        var r0 = new Rectangle(startX + i * cw, y + 40, cw - 4, rowHeights[r] - 48);
-                        if (img != null) RecordedCard.Draw(e.Graphics, img, r0, m, RecordedCard.Golden(m, main.Catalog));
-                        else using (var f = Theme.Font(8)) TextRenderer.DrawText(e.Graphics, main.Catalog.Name(m.CardId), f, r0, Theme.Ink, TextFormatFlags.WordBreak);
+                        var box = new Rectangle(startX + i * cardWidth, y + 40, cardWidth - 4, rowHeights[r] - 48);
+                        if (img != null) RecordedCard.Draw(e.Graphics, img, box, m, RecordedCard.Golden(m, main.Catalog));
+                        else using (var f = Theme.Font(8)) TextRenderer.DrawText(e.Graphics, main.Catalog.Name(m.CardId), f, box, Theme.Ink, TextFormatFlags.WordBreak);
                     }
                 }
                 y += rowHeights[r];

@@ -47,7 +47,7 @@ namespace TavernLens {
             check(s.CurrentFight.FriendlyFirst && s.CurrentFight.EnemyFirst, "entry order captured");
             // Calling Ready again with no new reveal must not add a fight.
             s.DuosCapture.Ready(s); check(s.Fights.Count==1, "no duplicate simulation");
-            var upper=new Rectangle(0,0,1920,1080);
+            var game=new Rectangle(0,0,1920,1080);
             var lower=new Entity{Id=90}; lower.Tags["PLAYER_ID"]="8"; var native=new Entity{Id=91}; native.Tags["PLAYER_ID"]="3";
             // The input array is ordered [3, 8], so the results show that order comes from the
             // hovered row, not from input or numeric order.
@@ -61,9 +61,9 @@ namespace TavernLens {
             // x 260 lies in the 232–353 band. An offset of +20 falls in the upper half, while +100
             // passes r≈80.4 into the lower half.
             for(int i=0;i<4;i++){
-                check(DuosHistoryPopup.TeamAt(new Point(260,(int)(162+i*194.8077+20)),upper)==i+1,"Duos team hover geometry");
-                double top=162+i*194.8077; check(DuosHistoryPopup.PortraitRowAt(new Point(260,(int)top+20),upper)==0,"upper Duos portrait row");
-                check(DuosHistoryPopup.PortraitRowAt(new Point(260,(int)top+100),upper)==1,"lower Duos portrait row");
+                check(DuosHistoryPopup.TeamAt(new Point(260,(int)(162+i*194.8077+20)),game)==i+1,"Duos team hover geometry");
+                double top=162+i*194.8077; check(DuosHistoryPopup.PortraitRowAt(new Point(260,(int)top+20),game)==0,"upper Duos portrait row");
+                check(DuosHistoryPopup.PortraitRowAt(new Point(260,(int)top+100),game)==1,"lower Duos portrait row");
             }
             return count;
         }

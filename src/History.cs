@@ -12,9 +12,9 @@ namespace TavernLens
         {
             // Example: 3 rows, heading 100, game 1000 wide gives w = min(960, max(124, 356)) =
             // 356.
-            int gw=Math.Max(100, game.Width-40), w = Math.Min(gw, Math.Max(Math.Min(headingWidth+24,420), Math.Max(220,count*112+20)));
-            // Continuing: rw = 112, so height = 40 + ceil(106.8) + 8 = 155. Zero rows gives 64.
-            int rw = Math.Min(112,(w-20)/Math.Max(1,count)); return new System.Drawing.Size(w,count==0?64:40+(int)Math.Ceiling(rw*310f/325f)+8);
+            int limit=Math.Max(100, game.Width-40), w = Math.Min(limit, Math.Max(Math.Min(headingWidth+24,420), Math.Max(220,count*112+20)));
+            // Continuing: slot = 112, so height = 40 + ceil(106.8) + 8 = 155. Zero rows gives 64.
+            int slot = Math.Min(112,(w-20)/Math.Max(1,count)); return new System.Drawing.Size(w,count==0?64:40+(int)Math.Ceiling(slot*310f/325f)+8);
         }
     }
 

@@ -21,7 +21,7 @@ namespace TavernLens {
   public void Display(string id,Entity unit,Control anchor,int y){Owner=anchor.FindForm();card=main.Catalog.Get(id);observed=unit;if(card==null){Hide();return;}
    // Requests base and golden art up front, then places the preview left of the anchor at the
    // row's height, clamped inside the screen's working area.
-   var bc=main.Catalog.BaseId(id);var golden=main.Catalog.Golden(bc);ArtCache.Request(new[]{bc,golden==null?null:golden.id},main.Catalog.Cards.build);var s=Screen.FromControl(anchor).WorkingArea;var p=anchor.PointToScreen(new Point(-Width-8,y));p.X=Math.Max(s.Left,Math.Min(p.X,s.Right-Width));p.Y=Math.Max(s.Top,Math.Min(p.Y,s.Bottom-Height));Place(new Rectangle(p,Size));Invalidate();
+   var baseId=main.Catalog.BaseId(id);var golden=main.Catalog.Golden(baseId);ArtCache.Request(new[]{baseId,golden==null?null:golden.id},main.Catalog.Cards.build);var s=Screen.FromControl(anchor).WorkingArea;var p=anchor.PointToScreen(new Point(-Width-8,y));p.X=Math.Max(s.Left,Math.Min(p.X,s.Right-Width));p.Y=Math.Max(s.Top,Math.Min(p.Y,s.Bottom-Height));Place(new Rectangle(p,Size));Invalidate();
   }
   /// <summary>
   /// Draws from the base card so a golden id still shows both versions, golden on the left; with no

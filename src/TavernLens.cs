@@ -437,10 +437,10 @@ namespace TavernLens
             // solo popup is hidden so the two never show together.
             if (main.State.Duos)
             {
-                int clickedTeam = DuosHistoryPopup.TeamAt(Cursor.Position, game);
+                int hoveredTeam = DuosHistoryPopup.TeamAt(Cursor.Position, game);
                 History.Hide();
-                if (clickedTeam < 0) { DuosHistory.Hide(); return; }
-                DuosHistory.Display(clickedTeam, game);
+                if (hoveredTeam < 0) { DuosHistory.Hide(); return; }
+                DuosHistory.Display(hoveredTeam, game);
                 return;
             }
             DuosHistory.Hide();

@@ -16,7 +16,7 @@ namespace TavernLens {
         /// <summary>
         /// Wraps a body in the PowerTaskList prefix the parser is expected to apply.
         /// </summary>
-        static string P(string s) { return "D 12:00:00.0000000 PowerTaskList.DebugPrintPower() - " + s; }
+        static string PowerLine(string s) { return "D 12:00:00.0000000 PowerTaskList.DebugPrintPower() - " + s; }
 
         public static void Run(string[] args) {
             count += HudTests.Run();
@@ -41,7 +41,7 @@ namespace TavernLens {
                 "CREATE_GAME","GameEntity EntityID=1","tag=TURN value=3","Player EntityID=2 PlayerID=1","tag=CONTROLLER value=1","tag=HERO_ENTITY value=20",
                 "Player EntityID=3 PlayerID=9","tag=BACON_DUMMY_PLAYER value=1","FULL_ENTITY - Creating ID=20 CardID=BG20_HERO_202","tag=CARDTYPE value=HERO",
                 "tag=PLAYER_ID value=1","tag=HEALTH value=30","tag=CONTROLLER value=1","FULL_ENTITY - Creating ID=50 CardID=BG20_100","tag=CARDTYPE value=MINION",
-                "tag=CONTROLLER value=1","tag=ZONE value=PLAY","tag=ATK value=12","tag=HEALTH value=14","tag=ZONE_POSITION value=1"}) s.Feed(P(line));
+                "tag=CONTROLLER value=1","tag=ZONE value=PLAY","tag=ATK value=12","tag=HEALTH value=14","tag=ZONE_POSITION value=1"}) s.Feed(PowerLine(line));
             // A game TURN of 3 is expected to read as turn 2. Player 9 is marked as a dummy, which
             // leaves player 1 as the only one and makes the game solo.
             Check(s.Solo && s.Controller == 1 && s.Turn == 2, "Solo / player / turn");
@@ -50,28 +50,28 @@ namespace TavernLens {
             // PowerTaskList lines apply.
             s.Feed("D 12:00:00 GameState.DebugPrintPower() - TAG_CHANGE Entity=50 tag=ATK value=999");
             Check(s.E(50).N("ATK") == 12, "Ignore ahead-of-animation GameState");
-            s.Feed(P("TAG_CHANGE Entity=[entityName=Test id=50 zone=PLAY zonePos=1 cardId=BG20_100 player=1] tag=DAMAGE value=3"));
+            s.Feed(PowerLine("TAG_CHANGE Entity=[entityName=Test id=50 zone=PLAY zonePos=1 cardId=BG20_100 player=1] tag=DAMAGE value=3"));
             Check(s.E(50).N("DAMAGE") == 3, "Bracket entity reference");
             // Players can be named by PlayerName, which was set from the DebugPrintGame line
             // above.
-            s.Feed(P("TAG_CHANGE Entity=Local Test tag=PLAYER_TECH_LEVEL value=4"));
+            s.Feed(PowerLine("TAG_CHANGE Entity=Local Test tag=PLAYER_TECH_LEVEL value=4"));
             Check(s.Player.N("PLAYER_TECH_LEVEL") == 4, "Named player reference");
             // Tag lines after a reveal apply to the revealed entity, so ATK becomes 15 on entity
             // 50.
-            s.Feed(P("SHOW_ENTITY - Updating Entity=[entityName=Test id=50] CardID=BG36_622"));
-            s.Feed(P("tag=ATK value=15"));
+            s.Feed(PowerLine("SHOW_ENTITY - Updating Entity=[entityName=Test id=50] CardID=BG36_622"));
+            s.Feed(PowerLine("tag=ATK value=15"));
             Check(s.E(50).CardId == "BG36_622" && s.E(50).N("ATK") == 15, "Entity reveal");
-            s.Feed(P("FULL_ENTITY - Updating [entityName=Other id=51 zone=PLAY zonePos=2 cardId=BG20_100 player=1] CardID=BG20_100"));
-            foreach (var line in new[] { "tag=CARDTYPE value=MINION", "tag=CONTROLLER value=1", "tag=ZONE value=PLAY" }) s.Feed(P(line));
+            s.Feed(PowerLine("FULL_ENTITY - Updating [entityName=Other id=51 zone=PLAY zonePos=2 cardId=BG20_100 player=1] CardID=BG20_100"));
+            foreach (var line in new[] { "tag=CARDTYPE value=MINION", "tag=CONTROLLER value=1", "tag=ZONE value=PLAY" }) s.Feed(PowerLine(line));
             Check(s.Board(1).Count == 2, "PowerTaskList full entity format");
             // Placement is set on hero 20, the HERO_ENTITY of player 1.
-            s.Feed(P("TAG_CHANGE Entity=20 tag=PLAYER_LEADERBOARD_PLACE value=2"));
-            s.Feed(P("TAG_CHANGE Entity=GameEntity tag=STATE value=COMPLETE"));
+            s.Feed(PowerLine("TAG_CHANGE Entity=20 tag=PLAYER_LEADERBOARD_PLACE value=2"));
+            s.Feed(PowerLine("TAG_CHANGE Entity=GameEntity tag=STATE value=COMPLETE"));
             // Completion is reported under both the name and the id, yet only one record may come
             // out.
-            s.Feed(P("TAG_CHANGE Entity=1 tag=STATE value=COMPLETE"));
+            s.Feed(PowerLine("TAG_CHANGE Entity=1 tag=STATE value=COMPLETE"));
             Check(records.Count == 1 && records[0].placement == 2 && records[0].endedAt.StartsWith("2026-09-11"), "One result with log date");
-            s.Feed(P("CREATE_GAME"));
+            s.Feed(PowerLine("CREATE_GAME"));
             Check(s.Entities.Count == 0 && !s.Complete, "New game reset");
 
             string tailPath = output + ".tail";
