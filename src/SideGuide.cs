@@ -16,7 +16,7 @@ namespace TavernLens {
   public readonly ComboBox BuildTier=new DarkCombo();
   readonly Button cardKind; bool spells; readonly PinnedShelf pinnedBuild; readonly ComboBox mechanic=new DarkCombo(); readonly Button back; readonly Button pin;
   readonly Label title=new Label(), source=new Label(); readonly TextBox search=new TextBox(); readonly ComboBox tribe=new DarkCombo();
-  public readonly TwinPreview Preview; public int Mode; public int Tier=1; public bool Collapsed; string historyKey=""; string build=""; Comp selected;
+  public readonly TwinPreview Preview; public int Mode; public int Tier=1; public bool Collapsed; string historyKey=""; string dataKey=""; Comp selected;
   public SideGuide(Main m,Overlay o){ main=m;owner=o; Dock=DockStyle.Fill; BackColor=Color.FromArgb(32,37,40);
    Preview=new TwinPreview(m); list=new RibbonList(m,Preview); Controls.Add(list);
    buildFilters.Dock=DockStyle.Top; buildFilters.Height=40; buildFilters.Padding=new Padding(8,2,8,2);
@@ -87,7 +87,7 @@ namespace TavernLens {
    if(rows.Count==0)rows.Add(new RibbonRow{Title=Mode==2?"No fights recorded yet":Mode==1?"No builds in this tier":"No matching minions",Caption=Mode==2?"Boards appear after facing an opponent.":"Try another tribe, tier or search."});
    // The catalog build and meta timestamp are stored here so that Sync can detect a data refresh
    // and rebuild the rows.
-   list.SetRows(rows,preserveScroll);ApplyCollapsed();build=main.Catalog.Cards.build+main.Catalog.Meta.updatedAt;source.Text=Mode==1?"SOLO BUILDS · "+main.Catalog.DescribeMeta(main.Catalog.BuildMeta):"CARDS · BUILD "+main.Catalog.Cards.build;}
+   list.SetRows(rows,preserveScroll);ApplyCollapsed();dataKey=main.Catalog.Cards.build+main.Catalog.Meta.updatedAt;source.Text=Mode==1?"SOLO BUILDS · "+main.Catalog.DescribeMeta(main.Catalog.BuildMeta):"CARDS · BUILD "+main.Catalog.Cards.build;}
   /// <summary>
   /// The shelf's Text field doubles as a change key built from the pinned build name plus the
   /// pinned card ids. Art is requested only when that key changes.
@@ -100,7 +100,7 @@ namespace TavernLens {
    var key=main.State.Key+"|"+string.Join(";",main.State.LastFights.Values.Select(f=>f.Key))+(Mode==3?"|"+main.State.LastLine.Ticks:"");
    // A history change triggers a refresh only in modes 2 and 3, but a data refresh triggers one in
    // any mode. Scroll is kept only for mode 3.
-   if((Mode==2||Mode==3)&&historyKey!=key||build!=main.Catalog.Cards.build+main.Catalog.Meta.updatedAt){historyKey=key;RefreshRows(Mode==3);}}
+   if((Mode==2||Mode==3)&&historyKey!=key||dataKey!=main.Catalog.Cards.build+main.Catalog.Meta.updatedAt){historyKey=key;RefreshRows(Mode==3);}}
   public void ImagesChanged(){list.Invalidate();Preview.Invalidate();pinnedBuild.Invalidate();}
   /// <summary>
   /// The back and pin buttons are never added to Controls, so base disposal would not reach them.
