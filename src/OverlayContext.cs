@@ -29,7 +29,7 @@ namespace TavernLens
             rows.Add(new RibbonRow { Title = "Shop watch", Heading = true });
             // The shop is read from the board of the controller of the player entity with
             // BACON_DUMMY_PLAYER set. If there is none, the list stays empty.
-            var dummy = s.Entities.Values.FirstOrDefault(e => e.S("CARDTYPE") == "PLAYER" && e.N("BACON_DUMMY_PLAYER") > 0);
+            var dummy = s.Dummy;
             var live = dummy == null ? new List<Entity>() : s.Board(dummy.N("CONTROLLER"));
             // Outside Recruit the list is empty, so the "no matches" row appears.
             var shop = s.Phase == "Recruit" ? live.Where(c => Watched(m, c.CardId)).ToList() : new List<Entity>();
